@@ -5,10 +5,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Threading;
 
-using VectorDraw.Geometry;
-using VectorDraw.Render;
-using VectorDraw.Serialize;
-using VectorDraw.Actions;
 
 using ILStandardLIB;
 using HostServices;
@@ -253,7 +249,7 @@ namespace HostServices
                     filter += " OR " + curObj;
 
                 scriptObjs += (scriptObjs == "" ? "" : " GO\r ") + string.Format(" Insert into alcObjectsInUse (ObjId,UserId,UseMode) Values ('{0}',{1},{2}) ",
-                    SqlText(objId), GuidToStr(new Guid(ilLIB.AppFlags.UserGID)), (int)ObjectUseMode.ReadOnly);
+                    SqlText(objId), GuidToStr(new Guid(ilLIB.AppFlags.UserGID)), (int)ObjectUseMode.Loaded);
             }
 
             filterObjs = string.Format(" Delete From alcObjectsInUse Where (UserId = {0})  ", GuidToStr(new Guid(ilLIB.AppFlags.UserGID)));

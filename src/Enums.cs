@@ -172,4 +172,36 @@ namespace HostServices
         public const string SheetGID = "SheetGID";
         public const string SheetTitle = "SheetTitle";
     }
+
+    /// <summary>
+    /// Kinds of measurement kept in MSRMNTType: the 2D kinds come first, up to rt2DNumerical, so
+    /// that "MSRMNTType &lt;= rt2DNumerical" selects them; the values are those of MsrmntType.
+    /// </summary>
+    public enum MSRMNT
+    {
+        rt2DCustom = 0,
+        rt2DLine = 1,
+        rt2DPolygon = 2,
+        rt2DCircle = 3,
+        rt2DNumerical = 4,
+        rtRebars = 100
+    }
+
+    /// <summary>
+    /// Field sets of a drawing, asked for with "FieldsSpecId=n" in the fields to read.
+    /// </summary>
+    public enum DrawingReadingFieldsSpec
+    {
+        FieldsSpecId = 0,
+        rdfOriginalDocInfo = 1
+    }
+
+    /// <summary>
+    /// What LoadDrawingsEx returns: sheets titled with their drawing, or sheets with the drawing title.
+    /// </summary>
+    public enum ReturnWhat
+    {
+        dtSheets = 0,
+        dtSheetsInDrawings = 1
+    }
 }

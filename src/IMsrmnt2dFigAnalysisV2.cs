@@ -1,4 +1,3 @@
-using VectorDraw.Professional.vdCollections;
 using VectorDraw.Professional.vdFigures;
 
 namespace HostServices

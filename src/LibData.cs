@@ -33,7 +33,7 @@ namespace HostServices
             {
                 m_LibData = new LibData(dsSpec);
                 // Registering the instance lets a Reset notification drop its cached tables.
-                ILVSLib.Notifications.NotificationsManager.AddNotificationClient(m_LibData);
+                Notifications.NotificationsManager.AddNotificationClient(m_LibData);
             }
             return m_LibData;
         }
@@ -43,7 +43,7 @@ namespace HostServices
         /// </summary>
         public static void ClearLib()
         {
-            ILVSLib.Notifications.NotificationsManager.RemoveNotificationClient(m_LibData);
+            Notifications.NotificationsManager.RemoveNotificationClient(m_LibData);
             m_LibData = null;
         }
 
@@ -519,7 +519,7 @@ namespace HostServices
 
             switch (msg.Code)
             {
-                case LibraryNotificationCode.Reset:
+                case LibraryNotificationCode.lncClearTables:
                     ClearTables();
                     break;
                 case LibraryNotificationCode.AskLibData:

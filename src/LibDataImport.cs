@@ -6,7 +6,6 @@ using ILStandardLIB;
 using HostServices;
 using ILVSLib;
 using ILVSLib.Datastores;
-using ILVSLib.Notifications;
 
 namespace HostServices
 {
@@ -53,7 +52,7 @@ namespace HostServices
             // Do this before importing the shapes, for the name rebarsizes
             m_LibData.SaveData(m_dsLibData);
 
-            NotificationsManager.SendNotification(new LibraryNotificationMessage(LibraryNotificationCode.Refresh, null));
+            Notifications.NotificationsManager.SendNotification(new LibraryNotificationMessage(LibraryNotificationCode.Refresh, null));
 
             if (bShapes)
             {
@@ -67,7 +66,7 @@ namespace HostServices
 
         private void ImportCustomMeasurements(DataSet ds)
         {
-            DataSet dsCurrentMeasurements = m_LibData.Services.LoadData(Guid.Empty, null, new DataItem[] { DataItem.diCustomMeasurements }, null);
+            DataSet dsCurrentMeasurements = m_LibData.Services.LoadData(Guid.Empty, null, new DataItem[] { DataItem.diCustomMeasurements }, null, null);
 
             DataTable dtMes = ds.Tables[DBTbl.alcLIBMeasurements.ToString()].Copy();
             m_dsLibData.Tables.Add(dtMes);

@@ -212,7 +212,7 @@ namespace HostServices
             {
                 LibDataImport imp = new LibDataImport();
                 imp.Import(dsSpec, itms.Items.ToList(), ds);
-                ILVSLib.Notifications.NotificationsManager.SendNotification(new LibraryNotificationMessage(LibraryNotificationCode.ltcDefaultDataLoaded, null));
+                Notifications.NotificationsManager.SendNotification(new LibraryNotificationMessage(LibraryNotificationCode.ltcDefaultDataLoaded, null));
             }
         }
 

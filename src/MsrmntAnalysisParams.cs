@@ -9,7 +9,6 @@ using System;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using VectorDraw.Professional.vdCollections;
 using VectorDraw.Professional.vdFigures;
 
 namespace HostServices

@@ -1,6 +1,5 @@
 using HostServices;
 using VectorDraw.Professional.vdPrimaries;
-using VectorDraw.Professional.vdCollections;
 
 namespace HostServices
 {

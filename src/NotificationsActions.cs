@@ -294,13 +294,25 @@ namespace HostServices
     public enum LibraryNotificationCode
     {
         /// <summary>
-        /// lncClearTables is the only non-zero code in this enum.
+        /// Indicates no operation.
         /// </summary>
         lncNone = 0x0,
         /// <summary>
         /// Indicates all library´s tables (categories, items etc.) should be cleaned.
         /// </summary>
-        lncClearTables = 0x1
+        lncClearTables = 0x1,
+        /// <summary>
+        /// Asks the shared library data to return itself in RetData.
+        /// </summary>
+        AskLibData = 0x2,
+        /// <summary>
+        /// Indicates library data were imported, so views of the library should be refreshed.
+        /// </summary>
+        Refresh = 0x4,
+        /// <summary>
+        /// Indicates a new library was filled with its default data.
+        /// </summary>
+        ltcDefaultDataLoaded = 0x8
     }
     /// <summary>
     /// Represents a Notification message, use by NotificationManager's SendNotification method

@@ -13,7 +13,6 @@ using ILStandardLIB;
 using ILVSLib;
 using ILVSLib.DataStores;
 using ILVSLib.Datastores;
-using VectorDraw.Geometry;
 using Datastore = ILVSLib.Datastores.Datastore;
 
 namespace HostServices
