@@ -139,6 +139,7 @@ namespace ILVSLib.Datastores
         /// </summary>
         public void UpdateDB(DataTable dt, string tableName, string[] commands, object txn = null, RowUpdatingHandler onRowUpdating = null, RowUpdatedHandler onRowUpdated = null)
         {
+            var mapping = new DataTableMapping(tableName, dt.TableName);
             foreach (DataRow row in dt.Rows.Cast<DataRow>().ToList())
             {
                 StatementType type;
@@ -152,7 +153,7 @@ namespace ILVSLib.Datastores
                     continue;
                 string sql = commands[type == StatementType.Insert ? 0 : type == StatementType.Update ? 1 : 2];
                 SqliteCommand cmd = NewCommand(sql ?? "", txn);
-                var updating = new RowUpdatingEventArgs(row, cmd, type, null);
+                var updating = new RowUpdatingEventArgs(row, cmd, type, mapping);
                 if (onRowUpdating != null)
                     onRowUpdating(updating, txn);
                 if (updating.Status == UpdateStatus.SkipCurrentRow)
@@ -166,7 +167,7 @@ namespace ILVSLib.Datastores
                         throw new DBConcurrencyException(string.Format("{0}: no row of {1} was found to {2}", tableName, sql, type), null, new[] { row });
                 }
                 if (onRowUpdated != null)
-                    onRowUpdated(new RowUpdatedEventArgs(row, cmd, type, null), txn);
+                    onRowUpdated(new RowUpdatedEventArgs(row, cmd, type, mapping), txn);
                 row.AcceptChanges();
             }
         }

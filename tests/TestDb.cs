@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using exnHost;
+using HostServices;
+
+namespace HostServices.Tests
+{
+    /// <summary>Services of the file mode on a database file made for the test.</summary>
+    static class TestDb
+    {
+        public static string NewFile()
+        {
+            return Path.Combine(Path.GetTempPath(), "hs-test-" + Guid.NewGuid().ToString("N") + ".db");
+        }
+
+        public static Services Open(string file)
+        {
+            CommonInfo.exnServices = new exnHostServices();
+            return new Services(new ExnDataStores { Proj = new DatastoreSpec { AppMode = ApplicationMode.exnSQLServerCompact, Filename = file } });
+        }
+
+        /// <summary>A new database with one project in it, selected.</summary>
+        public static Services WithProject(out Guid projId, string file = null)
+        {
+            Services sv = Open(file ?? NewFile());
+            projId = Guid.NewGuid();
+            sv.ProjectsHostServices.SetupNewProject(projId, "", "P-" + projId.ToString("N").Substring(0, 6), "Project", null);
+            sv.ProjectsHostServices.SetProjGID(projId);
+            return sv;
+        }
+
+        public static System.Data.DataTable Query(Services sv, string sql)
+        {
+            return sv.ProjectsHostServices.Datastore.CreateAndLoadDatatable("q", sql);
+        }
+    }
+}
