@@ -29,6 +29,16 @@ namespace HostServices.Tests
             return sv;
         }
 
+        /// <summary>Adds a row given as column name, value, name, value, ...</summary>
+        public static System.Data.DataRow Row(System.Data.DataTable table, params object[] nameValues)
+        {
+            System.Data.DataRow row = table.NewRow();
+            for (int i = 0; i < nameValues.Length; i += 2)
+                row[(string)nameValues[i]] = nameValues[i + 1];
+            table.Rows.Add(row);
+            return row;
+        }
+
         public static System.Data.DataTable Query(Services sv, string sql)
         {
             return sv.ProjectsHostServices.Datastore.CreateAndLoadDatatable("q", sql);
