@@ -1072,6 +1072,14 @@ namespace HostServices
 						scrpt += "\nGO\n" +
 						String.Format("Delete From {0} Where ({1} = {2}) and ({3} = {4})", tbl.TblName, tbl.ProjIdField, projid, tbl.IdField, msrmnts) + "\n";
 				}
+				else if (dbrel.SecondaryTbl == DBTbl.alcTMTreesEx)
+				{
+					// tree rows of the rows that hang from the measurements (rebar elements), before those rows go
+					var prmTbl = DBProjectInfo.GetTable(dbrel.PrimaryTbl) as DBProjectTable;
+					scrpt += "\nGO\n" +
+					String.Format("Delete From {0} Where ({1} = {2}) and ({3} in (Select {4} From {5} Where ({6} = {2}) and ({7} in {8})))", tbl.TblName, tbl.ProjIdField, projid, tbl.IdField,
+						dbrel.Fields[1, 0], prmTbl.TblName, prmTbl.ProjIdField, prmTbl.MsrmntIdField, msrmntIN) + "\n";
+				}
 			}
 			var tblDrawings = DBProjectInfo.GetTable(DBTbl.alcPMDrawings) as DBProjectTable;
 			scrpt += "\nGO\n" +

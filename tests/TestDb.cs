@@ -29,12 +29,18 @@ namespace HostServices.Tests
             return sv;
         }
 
+        public static System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object>> Pairs(this object[] nameValues)
+        {
+            for (int i = 0; i < nameValues.Length; i += 2)
+                yield return new System.Collections.Generic.KeyValuePair<string, object>((string)nameValues[i], nameValues[i + 1]);
+        }
+
         /// <summary>Adds a row given as column name, value, name, value, ...</summary>
         public static System.Data.DataRow Row(System.Data.DataTable table, params object[] nameValues)
         {
             System.Data.DataRow row = table.NewRow();
-            for (int i = 0; i < nameValues.Length; i += 2)
-                row[(string)nameValues[i]] = nameValues[i + 1];
+            foreach (var v in nameValues.Pairs())
+                row[v.Key] = v.Value;
             table.Rows.Add(row);
             return row;
         }
