@@ -1355,7 +1355,7 @@ namespace HostServices
 			var dPrms = prms as ProjectGroupLoadingParams;
 			if (dPrms != null)
 				filter = String.Format(" and (GroupId = {0})", dPrms.Id);
-			var dt = Datastore.CreateAndLoadDatatable(DataItem.diProjectGroups.ToString(),
+			var dt = Datastore.CreateAndLoadDatatable(DataItem.diProjectGroupItems.ToString(),
 													 string.Format("Select * From alcPMGroupItems Where ProjId = {0}" + filter, GuidToStr(ProjGID)), txn);
 			return dt;
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 
 using ILVSLib;
 
@@ -575,13 +576,11 @@ namespace HostServices
             int MAX_COMMAND_LENGTH = 60000; // command timeouts occur an sizes beyond 60000 - which is within max specs of SqlServer
             foreach (DataTable dbEntityData in sourceDs.Tables)
             {
-                // Maps a dataset table name to a database table id: "alc", then "TM" for tree
-                // tables or "PM" otherwise, then the name without its first two characters; e.g.
-                // "diWBS" gives "alcPMWBS".
-                string emulTableId = "alc" + (dbEntityData.TableName.IndexOf("diTree", StringComparison.InvariantCultureIgnoreCase) >= 0 ? "TM" : "PM") + dbEntityData.TableName.Remove(0, 2);
-                DBTable dbTbl = ProjectsService.DBProjectInfo.GetTable(emulTableId);
+                // Maps a dataset table name, a DataItem name, to the database table that holds that
+                // item, e.g. "diMsrmnts2d" gives alcPMMeasurements.
+                DBTable dbTbl = ProjectsService.DBProjectInfo.DBTables.Cast<DBTable>().FirstOrDefault(t => t.DtItem.ToString() == dbEntityData.TableName);
                 if (dbTbl == null)
-                    ilLIB.ThrowExceptionSNH("Project table not found - " + emulTableId);
+                    ilLIB.ThrowExceptionSNH("Project table not found - " + dbEntityData.TableName);
                 // The table name itself must be a DataItem name; table names with a code suffix
                 // would fail to parse.
                 PrepareCommand OnPrepare = GetMethod(ScriptTag, (DataItem)Enum.Parse(typeof(DataItem), dbEntityData.TableName)) as PrepareCommand;
