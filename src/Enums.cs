@@ -175,7 +175,8 @@ namespace HostServices
 
     /// <summary>
     /// Kinds of measurement kept in MSRMNTType: the 2D kinds come first, up to rt2DNumerical, so
-    /// that "MSRMNTType &lt;= rt2DNumerical" selects them; the values are those of MsrmntType.
+    /// that "MSRMNTType &lt;= rt2DNumerical" selects them; 2D takes 0 to 4 and rebars 100, the
+    /// ranges that MsrmntType gives them.
     /// </summary>
     public enum MSRMNT
     {
