@@ -4,16 +4,12 @@ using System.Data;
 using System.Linq;
 using HostServices;
 using Xunit;
+using static HostServices.Tests.TestDb;
 
 namespace HostServices.Tests
 {
     public class ProjectDataTests
     {
-        static List<object> Col(DataTable t, string col, string sort = null)
-        {
-            return t.Select("", sort ?? col).Select(r => r[col]).ToList();
-        }
-
         static Dictionary<Guid, double> Sums(DataTable t, string id, string value)
         {
             return t.Rows.Cast<DataRow>().ToDictionary(r => (Guid)r[id], r => Convert.ToDouble(r[value]));

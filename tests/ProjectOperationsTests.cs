@@ -6,16 +6,12 @@ using System.Linq;
 using HostServices;
 using HostServices.ProjectHostServices;
 using Xunit;
+using static HostServices.Tests.TestDb;
 
 namespace HostServices.Tests
 {
     public class ProjectOperationsTests
     {
-        static List<object> Col(DataTable t, string col)
-        {
-            return t.Select("", col).Select(r => r[col]).ToList();
-        }
-
         [Fact]
         public void ProjectGroupsAndTheirItemsAreAddedLoadedTogetherAndCleared()
         {

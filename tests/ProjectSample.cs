@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using HostServices;
 
 namespace HostServices.Tests
@@ -15,7 +16,9 @@ namespace HostServices.Tests
     {
         public Services Sv;
         public ProjectsService Ps;
-        public Guid P, Folder, D, S1, S2, V1, W1, W2, W3, M1, M1C, R1, E1, E2, Ifc;
+        public Guid P, Folder;
+        public readonly Guid D = Guid.NewGuid(), S1 = Guid.NewGuid(), S2 = Guid.NewGuid(), V1 = Guid.NewGuid(), W1 = Guid.NewGuid(), W2 = Guid.NewGuid(),
+            W3 = Guid.NewGuid(), M1 = Guid.NewGuid(), M1C = Guid.NewGuid(), R1 = Guid.NewGuid(), E1 = Guid.NewGuid(), E2 = Guid.NewGuid(), Ifc = Guid.NewGuid();
 
         public ProjectSample()
         {
@@ -23,8 +26,6 @@ namespace HostServices.Tests
             Ps = Sv.ProjectsHostServices;
             Ps.AddFirstFolder(null);
             Folder = (Guid)Ps.LoadFolders(Guid.Empty, null).Rows[0]["FldrId"];
-            foreach (var id in new[] { "D", "S1", "S2", "V1", "W1", "W2", "W3", "M1", "M1C", "R1", "E1", "E2", "Ifc" })
-                GetType().GetField(id).SetValue(this, Guid.NewGuid());
 
             var items = new[] { DataItem.diWBS, DataItem.diDrawings, DataItem.diMsrmnts2d, DataItem.diMeasurementWPs, DataItem.diMeasurementInstances,
                 DataItem.diMeasurementInstancesWPs, DataItem.diMeasurementFigureAnalysis, DataItem.diMsrmntRebarElements, DataItem.diMsrmntParams,
@@ -65,13 +66,11 @@ namespace HostServices.Tests
             Sv.SaveData(Guid.Empty, ds);
         }
 
-        /// <summary>Adds a row with its tree columns, then the given column name/value pairs.</summary>
+        /// <summary>Adds a row with its tree columns and the given column name/value pairs.</summary>
         public DataRow Tree(DataTable t, Guid id, string type, Guid parent, int pos, params object[] nameValues)
         {
-            DataRow r = TestDb.Row(t, nameValues);
-            foreach (var v in new object[] { "ObjTreeRootGID", P, "ObjGID", id, "ObjType", type, "ObjParentGID", parent, "ObjPos", pos, "ObjTreeModificationCntr", 1 }.Pairs())
-                r[v.Key] = v.Value;
-            return r;
+            return TestDb.Row(t, new object[] { "ObjTreeRootGID", P, "ObjGID", id, "ObjType", type, "ObjParentGID", parent, "ObjPos", pos, "ObjTreeModificationCntr", 1 }
+                .Concat(nameValues).ToArray());
         }
 
         public DataRow Measurement(DataTable ms, Guid id, Guid sheet, Guid parent, int type, string descr)

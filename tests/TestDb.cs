@@ -20,29 +20,29 @@ namespace HostServices.Tests
         }
 
         /// <summary>A new database with one project in it, selected.</summary>
-        public static Services WithProject(out Guid projId, string file = null)
+        public static Services WithProject(out Guid projId)
         {
-            Services sv = Open(file ?? NewFile());
+            Services sv = Open(NewFile());
             projId = Guid.NewGuid();
             sv.ProjectsHostServices.SetupNewProject(projId, "", "P-" + projId.ToString("N").Substring(0, 6), "Project", null);
             sv.ProjectsHostServices.SetProjGID(projId);
             return sv;
         }
 
-        public static System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, object>> Pairs(this object[] nameValues)
-        {
-            for (int i = 0; i < nameValues.Length; i += 2)
-                yield return new System.Collections.Generic.KeyValuePair<string, object>((string)nameValues[i], nameValues[i + 1]);
-        }
-
         /// <summary>Adds a row given as column name, value, name, value, ...</summary>
         public static System.Data.DataRow Row(System.Data.DataTable table, params object[] nameValues)
         {
             System.Data.DataRow row = table.NewRow();
-            foreach (var v in nameValues.Pairs())
-                row[v.Key] = v.Value;
+            for (int i = 0; i < nameValues.Length; i += 2)
+                row[(string)nameValues[i]] = nameValues[i + 1];
             table.Rows.Add(row);
             return row;
+        }
+
+        /// <summary>The values of a column, in the order of sortColumn (the column itself when none).</summary>
+        public static System.Collections.Generic.List<object> Col(System.Data.DataTable t, string col, string sortColumn = null)
+        {
+            return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(t.Select("", sortColumn ?? col), r => r[col]));
         }
 
         public static System.Data.DataTable Query(Services sv, string sql)
