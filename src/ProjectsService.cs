@@ -509,7 +509,7 @@ namespace HostServices
 		private int m_ProjType = -1;
 		public void SetProjType(int projType)
 		{
-			Datastore.ExecScript(string.Format("Update {0} Set ProjType = {1}", DBTbl.alcPMProjects.ToString(), projType));
+			Datastore.ExecScript(string.Format("Update {0} Set ProjType = {1} Where ProjGID = {2}", DBTbl.alcPMProjects.ToString(), projType, GuidToStr(ProjGID)));
 			m_ProjType = projType;
 		}
 		public int ProjType
@@ -1005,9 +1005,9 @@ namespace HostServices
 			{
 				var join = " Inner Join alcPMMeasurements On (alcPMMeasurements.MSRMNTGID = alcPMMeasurementWPs.MSRMNTGID) and (alcPMMeasurementWPs.ProjGID = alcPMMeasurements.MSRMNTProjGID) ";
 				if (wbsMsrmntPrms.LoadEmpty)
-					filter = string.Format(" and (MSRMNTGID = {0}) ", GuidToStr(Guid.Empty));
+					filter = string.Format(" and (alcPMMeasurementWPs.MSRMNTGID = {0}) ", GuidToStr(Guid.Empty));
 				else if (wbsMsrmntPrms.MsrmntId != System.Guid.Empty)
-					filter = string.Format(" and (MSRMNTGID = {0})", GuidToStr(wbsMsrmntPrms.MsrmntId));
+					filter = string.Format(" and (alcPMMeasurementWPs.MSRMNTGID = {0})", GuidToStr(wbsMsrmntPrms.MsrmntId));
 				if (!string.IsNullOrEmpty(wbsMsrmntPrms.MsrmntTypes))
 				{
 					var msrmntTypes = string.Join(",", wbsMsrmntPrms.MsrmntTypes.Split(',')
@@ -1335,7 +1335,7 @@ namespace HostServices
 					r["Id"] = id;
 					r["Name"] = prms.Name;
 					r["GroupType"] = prms.GroupType;
-					r["IsTemp"] = prms.IsTemp ? 0 : 1;
+					r["IsTemp"] = prms.IsTemp ? 1 : 0;
 					r["LastUpdate"] = DateTime.UtcNow;
 					dt.Rows.Add(r);
 					SaveProjectGroups(operationId, dt, null, null);
@@ -1490,7 +1490,7 @@ namespace HostServices
 		{
 			wps.Columns["Qnt"].ReadOnly = false;
 			string qry = String.IsNullOrEmpty(selStr) ?
-										  string.Format("Select WPGID,SUM(alcPMMeasurementWPs.Value) AS Qnt From alcPMMeasurementWPs Where Value Is Not Null GROUP BY WPGID", GuidToStr(new Guid(ProjGID))) :
+										  string.Format("Select WPGID,SUM(alcPMMeasurementWPs.Value) AS Qnt From alcPMMeasurementWPs Where ProjGID = {0} and Value Is Not Null GROUP BY WPGID", GuidToStr(new Guid(ProjGID))) :
 											selStr;
 
 			var msrmntQnts = Datastore.CreateAndLoadDatatable("wpQnts", qry);

@@ -140,6 +140,8 @@ namespace HostServices.Tests
             Assert.Equal(new[] { 2, 1, 0, 1 }, new object[] { null, new WBSMsrmntsLoadParams { MsrmntId = s.M1 }, new WBSMsrmntsLoadParams { LoadEmpty = true },
                 new WBSMsrmntsLoadParams { MsrmntTypes = " 2 ", LoadEmpty = true } }.Select(p => count(DataItem.diMeasurementWPs, p)));
             Assert.Equal("Slab", s.Load(DataItem.diMeasurementWPs, new WBSMsrmntsLoadParams { MsrmntFields = "MSRMNTDescr", MsrmntTypes = "2" }).Rows[0]["MSRMNTDescr"]);
+            Assert.Equal(new[] { 0, 1 }, new[] { new WBSMsrmntsLoadParams { MsrmntFields = "MSRMNTDescr", LoadEmpty = true }, new WBSMsrmntsLoadParams { MsrmntFields = "MSRMNTDescr", MsrmntId = s.M1C } }
+                .Select(p => count(DataItem.diMeasurementWPs, p)));
             Assert.Equal(new List<object> { s.M1C }, Col(s.Load(DataItem.diWPMeasurements, s.W2), "MSRMNTGID"));
             string wp1 = "WPGID=" + s.W1, m1c = "MSRMNTGID=" + s.M1C, w2 = "WPGID=" + Guid.Empty + ";MSRMNTGID=" + s.M1;
             Assert.Equal(new[] { 3, 2, 2, 1, 2 }, new object[] { null, s.M1, wp1, m1c, w2 }.Select(p => count(DataItem.diMeasurementInstances, p)));
@@ -200,6 +202,8 @@ namespace HostServices.Tests
 
             DataTable wbs = s.Load(DataItem.diWBS);
             wbs.Columns.Add("Qnt", typeof(double)).ReadOnly = true;
+            s.Ps.SaveProjectTables(Guid.Empty, s.Ps.LoadProjectTables(Guid.Empty, s.P, Guid.NewGuid(), null), null, null);
+            s.Ps.SetProjGID(s.P);
             s.Ps.UpdateWBSMeasurementQnts(wbs);
             Assert.Equal(new object[] { 5.0, 2.0, DBNull.Value }, new[] { s.W1, s.W2, s.W3 }.Select(w => wbs.Select("WPGID = '" + w + "'")[0]["Qnt"]));
         }

@@ -16,7 +16,7 @@ namespace HostServices.Tests
         public void ProjectGroupsAndTheirItemsAreAddedLoadedTogetherAndCleared()
         {
             var s = new ProjectSample();
-            Assert.Equal(1, s.Ps.AddProjectGroup(Guid.Empty, new ProjectGroupAddParams { Name = "Selection", GroupType = 0 }).Rows[0]["Id"]);
+            Assert.Equal(1, s.Ps.AddProjectGroup(Guid.Empty, new ProjectGroupAddParams { Name = "Selection", GroupType = 0, IsTemp = true }).Rows[0]["Id"]);
             Assert.Equal(2, s.Ps.AddProjectGroup(Guid.Empty, new ProjectGroupAddParams { Name = "Kept", GroupType = 1 }).Rows[0]["Id"]);
             Assert.ThrowsAny<Exception>(() => s.Ps.AddProjectGroup(Guid.Empty, new ProjectGroupAddParams { Name = "Kept" }));
 
@@ -27,6 +27,7 @@ namespace HostServices.Tests
 
             ds = s.Sv.LoadData(Guid.Empty, null, new[] { DataItem.diProjectGroups, DataItem.diProjectGroupItems }, null, new object[] { null, new ProjectGroupLoadingParams { Id = 1 } });
             Assert.Equal(new[] { 2, 2 }, ds.Tables.Cast<DataTable>().Select(t => t.Rows.Count));
+            Assert.Equal(new List<int> { 1, 0 }, Col(ds.Tables[0], "IsTemp", "Id").Select(Convert.ToInt32).ToList());
             Assert.Equal(new List<object> { "Slab", "Slab edge" }, Col(s.Ps.LoadGroupMsrmnts(1), "MSRMNTDescr"));
             Assert.Equal(new List<object> { "Slab" }, Col(s.Load(DataItem.diMsrmnts2d, new MsrmntsLoadParams { MsrmntsGroupId = 2 }), "MSRMNTDescr"));
 

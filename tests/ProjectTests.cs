@@ -20,6 +20,7 @@ namespace HostServices.Tests
             ds.Tables[0].Rows[0]["ProjTitle"] = "Renamed";
             ds.Tables[1].Rows.Add(id, Guid.NewGuid(), "Walls");
             sv.SaveData(Guid.Empty, ds);
+            Assert.True(sv.ProjectsHostServices.SetupNewProject(Guid.NewGuid(), "", "P2", "Second", null));
             sv.ProjectsHostServices.SetProjType(2);
             sv.ProjectsHostServices.SaveTemplateParams(ilStandardLIB.StrToStream("<params a='1'/>"));
             sv.ProjectsHostServices.SaveTemplateParams(ilStandardLIB.StrToStream("<params a='2'/>"));
@@ -30,6 +31,7 @@ namespace HostServices.Tests
             Assert.Equal("P1 Renamed", back.Tables[0].Rows[0]["ProjCode"] + " " + back.Tables[0].Rows[0]["ProjTitle"]);
             Assert.Equal("Walls", back.Tables[1].Rows[0]["MCDescr"]);
             Assert.Equal(2, again.ProjectsHostServices.ProjType);
+            Assert.Single(TestDb.Query(again, "Select * From alcPMProjects Where ProjType = 2").Rows);
             Assert.Equal("<params a='2'/>", ilStandardLIB.StreamToStr(again.ProjectsHostServices.LoadTemplateParams()));
             Assert.Single(TestDb.Query(again, "Select * From alcPMInfo").Rows);
         }
