@@ -69,10 +69,16 @@ namespace HostServices
                     // so Single finds exactly one match.
                     ulong id = m_NotificationClients.Single(x => x.Value == client).Key;
                     // The notice goes out before removal, so the departing client also receives
-                    // nmncRemovingClient. If a handler throws, the catch swallows it and Remove is
-                    // not reached.
-                    Notifications.NotificationsManager.SendNotification(new NotificationManagerNotificationMessage(NotificationManagerNotificationCode.nmncRemovingClient, client));
-                    m_NotificationClients.Remove(id);
+                    // nmncRemovingClient. If a handler throws, the client is still removed and the
+                    // catch swallows the error.
+                    try
+                    {
+                        Notifications.NotificationsManager.SendNotification(new NotificationManagerNotificationMessage(NotificationManagerNotificationCode.nmncRemovingClient, client));
+                    }
+                    finally
+                    {
+                        m_NotificationClients.Remove(id);
+                    }
                 }
                 catch { }
             }
@@ -162,9 +168,10 @@ namespace HostServices
                         try
                         {
                             // Queued messages are delivered after the message that was being
-                            // handled, in the order they were queued.
-                            foreach (INotificationMessage msg in NotificationMessagesQueue)
-                                SendNotificationToClients(msg);
+                            // handled, in the order they were queued, including those queued
+                            // while the queue is delivered.
+                            for (int i = 0; i < NotificationMessagesQueue.Count; i++)
+                                SendNotificationToClients(NotificationMessagesQueue[i]);
                         }
                         finally
                         {

@@ -81,6 +81,9 @@ namespace HostServices.Tests
                     hub.SendNotification(new ApplicationNotificationMessage(ApplicationNotificationCode.ancRefreshCaption, null), true);
                     hub.SendNotification(new ApplicationNotificationMessage(ApplicationNotificationCode.ancSetButtons, null));
                 }
+                // queued while the queue is being delivered: delivered after it, not lost
+                if (m.CodeStr() == "ancRefreshCaption")
+                    hub.SendNotification(new ApplicationNotificationMessage(ApplicationNotificationCode.ancCloseMainForm, null), true);
                 return true;
             });
             Add(m => { order.Add(m.CodeStr()); return true; });
@@ -88,7 +91,7 @@ namespace HostServices.Tests
 
             hub.SendNotification(new ApplicationNotificationMessage(ApplicationNotificationCode.ancProjectOpened, null), true);
 
-            Assert.Equal(new[] { "ancSetButtons", "ancProjectOpened", "ancRefreshCaption" }, order);
+            Assert.Equal(new[] { "ancSetButtons", "ancProjectOpened", "ancRefreshCaption", "ancCloseMainForm" }, order);
         }
 
         [Fact]
