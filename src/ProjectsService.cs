@@ -1012,7 +1012,7 @@ namespace HostServices
 				{
 					var msrmntTypes = string.Join(",", wbsMsrmntPrms.MsrmntTypes.Split(',')
 						.Select(t => int.Parse(t.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
-					filter = " and (MSRMNTType in (" + msrmntTypes + "))";
+					filter += " and (MSRMNTType in (" + msrmntTypes + "))";
 					table = join;
 				}
 				if (!string.IsNullOrEmpty(wbsMsrmntPrms.MsrmntFields))

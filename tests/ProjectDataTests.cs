@@ -137,8 +137,8 @@ namespace HostServices.Tests
         {
             var s = new ProjectSample();
             Func<DataItem, object, int> count = (item, p) => s.Load(item, p).Rows.Count;
-            Assert.Equal(new[] { 2, 1, 0, 1 }, new object[] { null, new WBSMsrmntsLoadParams { MsrmntId = s.M1 }, new WBSMsrmntsLoadParams { LoadEmpty = true },
-                new WBSMsrmntsLoadParams { MsrmntTypes = " 2 ", LoadEmpty = true } }.Select(p => count(DataItem.diMeasurementWPs, p)));
+            Assert.Equal(new[] { 2, 1, 0, 0 }, new object[] { null, new WBSMsrmntsLoadParams { MsrmntId = s.M1 }, new WBSMsrmntsLoadParams { LoadEmpty = true },
+                new WBSMsrmntsLoadParams { MsrmntTypes = " 2 ", MsrmntId = s.M1C } }.Select(p => count(DataItem.diMeasurementWPs, p)));
             Assert.Equal("Slab", s.Load(DataItem.diMeasurementWPs, new WBSMsrmntsLoadParams { MsrmntFields = "MSRMNTDescr", MsrmntTypes = "2" }).Rows[0]["MSRMNTDescr"]);
             Assert.Equal(new[] { 0, 1 }, new[] { new WBSMsrmntsLoadParams { MsrmntFields = "MSRMNTDescr", LoadEmpty = true }, new WBSMsrmntsLoadParams { MsrmntFields = "MSRMNTDescr", MsrmntId = s.M1C } }
                 .Select(p => count(DataItem.diMeasurementWPs, p)));
