@@ -41,9 +41,13 @@ namespace HostServices
                     if (expressionNoSign[0] == '-')
                     {
                         expressionNoSign = expressionNoSign.Substring(1);
-                        // Only the outer ends are checked, so "-(a)+(b)" would also lose its first
-                        // and last characters.
-                        if (expressionNoSign.StartsWith("(") && expressionNoSign.EndsWith(")"))
+                        // The brackets go only when the first one closes at the end, so "-(a)+(b)"
+                        // keeps them.
+                        int depth = 0, close = -1;
+                        for (int i = 0; i < expressionNoSign.Length && close < 0; i++)
+                            if (expressionNoSign[i] == '(') depth++;
+                            else if (expressionNoSign[i] == ')' && --depth == 0) close = i;
+                        if (expressionNoSign.StartsWith("(") && close == expressionNoSign.Length - 1)
                             expressionNoSign = expressionNoSign.Substring(1, expressionNoSign.Length - 2);
                     }
                     return expressionNoSign;
