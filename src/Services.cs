@@ -213,8 +213,9 @@ namespace HostServices
         private void TerminateTransactions(Dictionary<int, object> activeTransactions, bool commitTransactions)
         {
             // Null entries are skipped, so the management store key never gets committed or rolled
-            // back here.
-            foreach (var item in activeTransactions)
+            // back here. Each ended transaction is set to null, so a rollback after a failed commit
+            // skips those already committed.
+            foreach (var item in activeTransactions.ToList())
             {
                 if (item.Value == null)
                     continue;
@@ -240,6 +241,7 @@ namespace HostServices
                             AppMngmntHostServices.Datastore.RollbackTransaction(item.Value);
                         break;
                 }
+                activeTransactions[item.Key] = null;
             }
         }
 
@@ -413,6 +415,13 @@ namespace HostServices
                     // rollback all data operations
                     TerminateTransactions(m_ActiveTransactions, false);
                 }
+            }
+            catch when (isCommit)
+            {
+                // a failed commit rolls back the data transactions not yet committed, before they
+                // are cleared
+                TerminateTransactions(m_ActiveTransactions, false);
+                throw;
             }
             finally
             {

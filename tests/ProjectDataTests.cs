@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using HostServices;
+using Mono.Data.Sqlite;
 using Xunit;
 using static HostServices.Tests.TestDb;
 
@@ -38,6 +39,28 @@ namespace HostServices.Tests
             DataTable subset = s.Load(DataItem.diWBSSubset, new WBSLoadParams { WPId = s.W3 });
             Assert.Equal("diWBSSubset", subset.TableName);
             Assert.Equal(new List<object> { s.W3 }, Col(subset, "WPGID"));
+        }
+
+        [Fact]
+        public void ASaveWhoseCommitFailsIsRolledBack()
+        {
+            Guid p;
+            Services sv = WithProject(out p);
+            DataTable wbs = sv.LoadData(Guid.Empty, null, new[] { DataItem.diWBS }, null, null).Tables[0];
+            Row(wbs, "WPProjGID", p, "WPGID", Guid.NewGuid(), "WPCode", "01", "WPDescr", "item", "ObjType", "0002", "ObjParentGID", p, "ObjPos", 1);
+            // the locks' service makes its tables before another user reads the file, whose lock
+            // then holds until the save's commit gives up (after the datastore's 30 s wait)
+            Assert.NotNull(sv.AppMngmntHostServices);
+            using (var other = new SqliteConnection("Data Source=" + sv.ProjectsHostServices.Datastore.FileName))
+            {
+                other.Open();
+                using (var read = other.BeginTransaction(IsolationLevel.ReadCommitted))
+                {
+                    new SqliteCommand("Select count(*) From alcPMWP", other, read).ExecuteScalar();
+                    Assert.Throws<SqliteException>(() => sv.SaveData(Guid.Empty, wbs.DataSet));
+                }
+            }
+            Assert.Empty(Query(sv, "Select * From alcPMWP").Rows);
         }
 
         [Fact]
