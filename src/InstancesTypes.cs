@@ -17,10 +17,10 @@ namespace HostServices
                 InitList();
 
             string key = string.Format("{0}_{1}", measurementType, instanceType);
-            InstanceTypeParams aa = null;
-            if (!m_InstancesTypes.TryGetValue(key, out aa))
+            InstanceTypeParams ret = null;
+            if (!m_InstancesTypes.TryGetValue(key, out ret))
                 ilLIB.ThrowExceptionSNH("Instance type not found");
-            return aa;
+            return ret;
         }
         static void InitList()
         {
@@ -28,9 +28,9 @@ namespace HostServices
 
             // Instance counts per measurement type 1 to 4: type 1 has 4 instances, type 2 has 6,
             // types 3 and 4 have 10 each, giving 30 entries.
-            int[] instancesNoti = { 4, 6, 10, 10 };
+            int[] instancesNo = { 4, 6, 10, 10 };
             for (int i = 1; i <= 4; i++)
-                for (int j = 1; j <= instancesNoti[i - 1]; j++)
+                for (int j = 1; j <= instancesNo[i - 1]; j++)
                     m_InstancesTypes.Add(string.Format("{0}_{1}", i, j), new InstanceTypeParams(i, j));
         }
     }
@@ -61,65 +61,65 @@ namespace HostServices
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 // Measurement types outside 1 to 4 give false.
                 switch (MeasurementType)
                 {
                     case 1:
-                        aa = InstanceType == 1 || InstanceType == 2 ||
+                        ret = InstanceType == 1 || InstanceType == 2 ||
                             InstanceType == 3;
                         break;
                     case 2:
-                        aa = true;
+                        ret = true;
                         break;
                     case 3:
                     case 4:
-                        aa = InstanceType != 10;
+                        ret = InstanceType != 10;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool InImageDrawing
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 1:
-                        aa = InstanceType == 1 || InstanceType == 4;
+                        ret = InstanceType == 1 || InstanceType == 4;
                         break;
                     case 2:
-                        aa = InstanceType == 1 || InstanceType == 4 ||
+                        ret = InstanceType == 1 || InstanceType == 4 ||
                                 InstanceType == 5;
                         break;
                     case 3:
                     case 4:
-                        aa = InstanceType == 1 || InstanceType == 3 ||
+                        ret = InstanceType == 1 || InstanceType == 3 ||
                                 InstanceType == 5 || InstanceType == 10;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool HasMarkingFigure
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 1:
-                        aa = true;
+                        ret = true;
                         break;
                     case 3:
                     case 4:
-                        aa = InstanceType == 5 || InstanceType == 6 ||
+                        ret = InstanceType == 5 || InstanceType == 6 ||
                                 InstanceType == 7 || InstanceType == 10;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         /// <summary>
@@ -130,76 +130,76 @@ namespace HostServices
         {
             get
             {
-                char aa = '?';  
+                char ret = '?';  
                 switch (MeasurementType)
                 {
                     case 1:
-                        aa = 'I';
+                        ret = 'I';
                         break;
                     case 2:
-                         aa = 'L';
+                         ret = 'L';
                         break;
                     case 3:
                     case 4:
                         if (InstanceType == 1 || InstanceType == 2)
-                            aa = 'A';
+                            ret = 'A';
                         else if (InstanceType == 3 || InstanceType == 4)
-                            aa = 'L';
+                            ret = 'L';
                         else
-                            aa = 'I';
+                            ret = 'I';
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool Is3d
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 3:
                         // Instances 1 to 4 count as 3D for both types 3 and 4.
                         if (InstanceType == 1 || InstanceType == 2)
-                            aa = true;
+                            ret = true;
                         if (InstanceType == 3 || InstanceType == 4)
-                            aa = true;
+                            ret = true;
                         break;
                     case 4:
                         if (InstanceType == 1 || InstanceType == 2 || InstanceType == 3 || InstanceType == 4)
-                            aa = true;
+                            ret = true;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool HasExtraLength
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 2:
-                        aa = InstanceType == 4;
+                        ret = InstanceType == 4;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool HasInputSegmentLength
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 2:
-                        aa = InstanceType == 5 || InstanceType == 6;
+                        ret = InstanceType == 5 || InstanceType == 6;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public char SlopeFlag
@@ -207,15 +207,15 @@ namespace HostServices
             get
             {
                 // 'N' is the default; only type 3 with instance 1 or 2 gives 'O'.
-                char aa = 'N';
+                char ret = 'N';
                 switch (MeasurementType)
                 {
                     case 3:
                         if (InstanceType == 1 || InstanceType == 2)
-                            aa = 'O';
+                            ret = 'O';
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public char CommonHeightFlag
@@ -224,21 +224,21 @@ namespace HostServices
             {
                 // For type 4, instances 1-2 give 'Y' and 3-4 give 'O'; type 3 gives 'O' only for
                 // 3-4.
-                char aa = 'N';
+                char ret = 'N';
                 switch (MeasurementType)
                 {
                     case 3:
                         if (InstanceType == 3 || InstanceType == 4)
-                            aa = 'O';
+                            ret = 'O';
                         break;
                     case 4:
                         if (InstanceType == 1 || InstanceType == 2)
-                            aa = 'Y';
+                            ret = 'Y';
                         else if (InstanceType == 3 || InstanceType == 4)
-                            aa = 'O';
+                            ret = 'O';
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public char CommonAreaFlag
@@ -246,48 +246,48 @@ namespace HostServices
             get
             {
                 // For type 3 only: 5-6 give 'O', 7 and 10 give 'Y'; every other pair gives 'N'.
-                char aa = 'N';
+                char ret = 'N';
                 switch (MeasurementType)
                 {
                     case 3:
                         if (InstanceType == 5 || InstanceType == 6)
-                            aa = 'O';
+                            ret = 'O';
                         else if (InstanceType == 7 || InstanceType == 10)
-                            aa = 'Y';
+                            ret = 'Y';
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool InputHeightPerNode
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {       
                     case 3:
                     case 4:
                         if (InstanceType == 3 || InstanceType == 4)
-                            aa = true;
+                            ret = true;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool InputAreaPerSelection
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 3:
                         if (InstanceType == 5 || InstanceType == 6)
-                            aa = true;
+                            ret = true;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public char CommonVolumeFlag
@@ -295,17 +295,17 @@ namespace HostServices
             get
             {
                 // Mirrors CommonAreaFlag but for measurement type 4.
-                char aa = 'N';
+                char ret = 'N';
                 switch (MeasurementType)
                 {       
                     case 4:
                         if (InstanceType == 5 || InstanceType == 6)
-                            aa = 'O';
+                            ret = 'O';
                         else if (InstanceType == 7 || InstanceType == 10)
-                            aa = 'Y';
+                            ret = 'Y';
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public char WidthFlag
@@ -314,30 +314,30 @@ namespace HostServices
             {
                 // The default here is '?', not 'N' as in the other flags; only type 4 with
                 // instance 3 or 4 gives 'Y'.
-                char aa = '?';
+                char ret = '?';
                 switch (MeasurementType)
                 {
                     case 4:
                         if (InstanceType == 3 || InstanceType == 4)
-                            aa = 'Y';
+                            ret = 'Y';
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
         public bool InputVolumePerSelection
         {
             get
             {
-                bool aa = false;
+                bool ret = false;
                 switch (MeasurementType)
                 {
                     case 4:
                         if (InstanceType == 5 || InstanceType == 6)
-                            aa = true;
+                            ret = true;
                         break;
                 }
-                return aa;
+                return ret;
             }
         }
     }
