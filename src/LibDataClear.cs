@@ -16,12 +16,12 @@ namespace HostServices
 
         #region Public Methods
 
-        public void Clear(Datastore ds, List<LibItem> items)
+        public void Clear(Datastore datastore, List<LibItem> items)
         {
             if (items == null)
                 return;
 
-            m_Datastore = ds;
+            m_Datastore = datastore;
 
             foreach (LibItem item in items)
             {

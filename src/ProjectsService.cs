@@ -1045,9 +1045,9 @@ namespace HostServices
 
     public virtual void DeleteSheet(Guid operationId, Guid sheetGID, object prms, object txn)
 		{
-			var msrmnts = GuidToStr(sheetGID);
+			var sheetId = GuidToStr(sheetGID);
 			var projid = GuidToStr(new Guid(ProjGID));
-			var msrmntIN = String.Format("(Select MSRMNTGID From alcPMMeasurements Where (MSRMNTDRNGGID = {0}) and (MSRMNTProjGID = {1}))", msrmnts, projid);
+			var msrmntIN = String.Format("(Select MSRMNTGID From alcPMMeasurements Where (MSRMNTDRNGGID = {0}) and (MSRMNTProjGID = {1}))", sheetId, projid);
 			var scrpt = OnDeleteSheet(sheetGID);
 
 			var relTables = DBProjectInfo.GetBranchRelations(DBTbl.alcPMDrawings, null);
@@ -1070,7 +1070,7 @@ namespace HostServices
 						String.Format("Delete From {0} Where ({1} = {2}) and ({3} in {4})", tbl.TblName, tbl.ProjIdField, projid, tbl.MsrmntIdField, msrmntIN) + "\n";
 					else if (dbrel.SecondaryTbl == DBTbl.alcTMTreesEx)
 						scrpt += "\nGO\n" +
-						String.Format("Delete From {0} Where ({1} = {2}) and ({3} = {4})", tbl.TblName, tbl.ProjIdField, projid, tbl.IdField, msrmnts) + "\n";
+						String.Format("Delete From {0} Where ({1} = {2}) and ({3} = {4})", tbl.TblName, tbl.ProjIdField, projid, tbl.IdField, sheetId) + "\n";
 				}
 				else if (dbrel.SecondaryTbl == DBTbl.alcTMTreesEx)
 				{
@@ -1083,7 +1083,7 @@ namespace HostServices
 			}
 			var tblDrawings = DBProjectInfo.GetTable(DBTbl.alcPMDrawings) as DBProjectTable;
 			scrpt += "\nGO\n" +
-					 String.Format("Delete From {0} Where ({1} = {2}) and ({3} = {4})", tblDrawings.TblName, tblDrawings.ProjIdField, projid, tblDrawings.IdField, msrmnts) + "\n";
+					 String.Format("Delete From {0} Where ({1} = {2}) and ({3} = {4})", tblDrawings.TblName, tblDrawings.ProjIdField, projid, tblDrawings.IdField, sheetId) + "\n";
 			Datastore.ExecMultipleScripts(scrpt, txn);
 		}
 
@@ -1784,11 +1784,11 @@ namespace HostServices
 			DataTable projectTbl = sourceDs.Tables["alcPMProjects"];
 			int trials = 0;
 			Guid projId = new Guid(projectTbl.Rows[0]["ProjGID"].ToString());
-			string csctr = projectTbl.Rows[0]["ProjCode"].ToString();
+			string projCode = projectTbl.Rows[0]["ProjCode"].ToString();
 			while (ProjCodeExists(projId, projectTbl.Rows[0]["ProjCode"].ToString()))
 			{
 				trials++;
-				projectTbl.Rows[0]["ProjCode"] = csctr + "_" + trials.ToString();
+				projectTbl.Rows[0]["ProjCode"] = projCode + "_" + trials.ToString();
 			}
 			return projectTbl.Rows[0]["ProjCode"].ToString();
 		}
