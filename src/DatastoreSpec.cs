@@ -34,7 +34,7 @@ namespace HostServices
         public override DatastoreSpecBase Duplicate(DatastoreSpecBase newDsSpec = null)
         {
             DatastoreSpec ds = newDsSpec as DatastoreSpec;
-            if ((object)ds == null)
+            if (ds == null)
                 ds = new DatastoreSpec();
             ds.AppMode = AppMode;
 

@@ -424,7 +424,6 @@ namespace HostServices
                 rw["SFId"] = Guid.NewGuid();
                 rw["SFShpId"] = newGuid;
             }
-            var tbStrctr = ds.Tables["alcLIBStrctrlElmnts"];
             // Link rows keep their structural element id and only get the new shape id. The
             // elements themselves are handled in ImportStrctrlElmnts.
             rows = ds.Tables["alcLIBShapesInStrctrlElmnts"].Select(string.Format("ShpId = '{0}'", oldGuid));

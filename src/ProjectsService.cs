@@ -654,7 +654,7 @@ namespace HostServices
 
 	    protected virtual string WpDeleteStatement(RowUpdatingEventArgs e)
 		{
-			return string.Format(string.Format("Delete From alcPMWP Where (WPGID = @WPGID_OLD) and (WPProjGID = {0})", GuidToStr(new Guid(ProjGID))));
+			return string.Format("Delete From alcPMWP Where (WPGID = @WPGID_OLD) and (WPProjGID = {0})", GuidToStr(new Guid(ProjGID)));
 		}
 
 		protected virtual void RowUpdatingWBS(RowUpdatingEventArgs e, object txn)
@@ -842,9 +842,7 @@ namespace HostServices
 	        
 
 
-	      var dr = GuidToStr(drwId);
-
-	      var ss = string.Format("select d1.DRNGGID from alcPMDrawings as d1 where (DRNGDrawingGID = {0}) and (DRNGVersionId <= {1})", dr, vrsnId);
+	      var ss = string.Format("select d1.DRNGGID from alcPMDrawings as d1 where (DRNGDrawingGID = {0}) and (DRNGVersionId <= {1})", GuidToStr(drwId), vrsnId);
 
 	      sel += " and (IfcMsrmntDocId in (" + ss + "))";
 	    }
@@ -856,7 +854,7 @@ namespace HostServices
 	  public int GetDrawingType(Guid drngId)
 	  {
 	    var dt = LoadDrawing(drngId, "DRNGType");
-	    return dt.Rows.Count == 1 ? ilLIB.ToInt(dt.Rows[0]["DRNGType"], 0) : (int) 0;
+	    return dt.Rows.Count == 1 ? ilLIB.ToInt(dt.Rows[0]["DRNGType"], 0) : 0;
 	  }
 
 	  public DataTable LoadDrawings(Guid operationId, object prms, object txn = null)
