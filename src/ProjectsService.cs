@@ -955,7 +955,7 @@ namespace HostServices
 			Guid fldGid = Guid.NewGuid();
 			dr["ObjTreeRootGID"] = ProjGID;
 			dr["ObjGID"] = fldGid;
-			dr["ObjType"] = "B001";
+			dr["ObjType"] = CommonInfo.TreeFldrType;
 			dr["ObjTreeModificationCntr"] = 1;
 			dr["ObjParentGID"] = ProjGID;
 			dr["ObjPos"] = 1;
@@ -1583,7 +1583,7 @@ namespace HostServices
 					drFld["FldrId"] = fldGid;
 					drFld["FldrDescr"] = dr["ProjCode"];
 					dtFld.Rows.Add(drFld);
-					AddTreeRow(dt, projGID, fldGid, "B001", projGID, 1);
+					AddTreeRow(dt, projGID, fldGid, CommonInfo.TreeFldrType, projGID, 1);
 					DataTable dtDrng = Datastore.CreateAndLoadDatatable("ProjectDrawings",
 																  string.Format("Select DRNGGID, DRNGTitle from alcPMDrawings Where (DRNGProjGID = {0}) and (DRNGDrawingGID = {1})", strProjGID, GuidToStr(System.Guid.Empty)));
 					DataRow[] drrs = dtDrng.Select("", "DRNGTitle Asc");
@@ -1591,7 +1591,7 @@ namespace HostServices
 					foreach (DataRow drng in drrs)
 					{
 						object drngGid = drng["DRNGGID"];
-						AddTreeRow(dt, projGID, drngGid, "B002", fldGid, ++drngNo);
+						AddTreeRow(dt, projGID, drngGid, CommonInfo.TreeDrngType, fldGid, ++drngNo);
 						DataTable dtSh = Datastore.CreateAndLoadDatatable("DrawingSheets",
 																	 string.Format("Select DRNGGID, DRNGOperationMode, DRNGTitle from alcPMDrawings Where (DRNGProjGID = {0}) and (DRNGDrawingGID = {1})", strProjGID, GuidToStr(new Guid(drngGid.ToString()))));
 						DataRow[] shrs = dtSh.Select("", "DRNGTitle Asc");
@@ -1600,13 +1600,13 @@ namespace HostServices
 						{
 							Object shGID = sh["DRNGGID"];
 							var odom = Convert.ToInt32(sh["DRNGOperationMode"]);
-							AddTreeRow(dt, projGID, shGID, "B021", drngGid, ++shNo);
+							AddTreeRow(dt, projGID, shGID, CommonInfo.TreeMsrmntsSheetType, drngGid, ++shNo);
 							DataTable dtMsrmnt = Datastore.CreateAndLoadDatatable("SheetMsrmnts",
 																			 string.Format("Select MSRMNTGID, MSRMNTDescr from alcPMMeasurements Where (MSRMNTProjGID = {0}) and (MSRMNTDRNGGID = {1})", strProjGID, GuidToStr(new Guid(shGID.ToString()))));
 							DataRow[] msrmnts = dtMsrmnt.Select("", "MSRMNTDescr Asc");
 							int mNo = 0;
 							foreach (DataRow m in msrmnts)
-								AddTreeRow(dt, projGID, m["MSRMNTGID"], "B003", shGID, ++mNo);
+								AddTreeRow(dt, projGID, m["MSRMNTGID"], CommonInfo.TreeMsrmntType, shGID, ++mNo);
 						}
 					}
 				}
