@@ -32,7 +32,7 @@ namespace HostServices
             if (m_LibData == null)
             {
                 m_LibData = new LibData(dsSpec);
-                // Registering the instance lets a Reset notification drop its cached tables.
+                // Registering the instance lets a clear-tables notification (lncClearTables) drop its cached tables.
                 Notifications.NotificationsManager.AddNotificationClient(m_LibData);
             }
             return m_LibData;
